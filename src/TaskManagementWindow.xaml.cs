@@ -143,8 +143,7 @@ namespace IXVEVO.SCCM.TaskManagement
             if (vmOrigin == null)
                 return;
 
-            // Both branches use this PolicyListVM; the Group branch checks its IsClosedWindow flag
-            // after the await.
+            // The Policy branch uses this PolicyListVM.
             PolicyListViewModel vm = vmOrigin.PolicyListVM;
 
             Button btn = sender as Button;
@@ -168,12 +167,12 @@ namespace IXVEVO.SCCM.TaskManagement
                     // name from its text field.
                     bool result = await vmOrigin.CreateGroup(uVM.SelectedGroup.ID, uVM.GroupName);
 
-                    if (vm.IsClosedWindow)
+                    if (vmOrigin.IsClosedWindow)
                         return;
 
                     if (!result)
                     {
-                        Window d = new CommonDialog(CommonDialog.CommonDialogType.OK, "Error", vmOrigin.GroupListVM.GetLastError());
+                        Window d = new CommonDialog(CommonDialog.CommonDialogType.OK, "Error", vmOrigin.GetLastError());
                         d.Owner = Window.GetWindow(this);
                         d.ShowDialog();
                     }

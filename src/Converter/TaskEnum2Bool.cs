@@ -33,7 +33,9 @@ namespace IXVEVO.SCCM.TaskManagement.Converter
             if (parameterString == null)
                 return DependencyProperty.UnsetValue;
 
-            // The bound value is ignored, so unchecking still returns the parameter's member.
+            // Only a checked control writes its member; unchecking leaves the source as it is.
+            if (!true.Equals(value))
+                return Binding.DoNothing;
             return Enum.Parse(targetType, parameterString);
         }
     }

@@ -51,7 +51,7 @@ namespace IXVEVO.SCCM.TaskManagement.Converter
             }
             else
             {
-                // An unrecognized status gets an empty, uninitialized bitmap rather than null.
+                // An unrecognized status gets no image, as a value that is not a string does.
                 target = Unknown;
             }
 
@@ -68,7 +68,7 @@ namespace IXVEVO.SCCM.TaskManagement.Converter
                 b.UriSource = target;
                 b.EndInit();
             }
-            return b;
+            return target == null ? null : b;
         }
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
