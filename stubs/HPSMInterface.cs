@@ -66,7 +66,6 @@ namespace IXVEVO.Hpsm.Web.GroupMgmt
     {
         public string id { get; set; }
         public string name { get; set; }
-        public string parentId { get; set; }
     }
 }
 
@@ -152,9 +151,9 @@ namespace IXVEVO.SCCM.HPSMInterface
             return name.Trim();
         }
 
-        private static T Find<T>(IEnumerable<T> items, Func<T, bool> match, string id)
+        private static T Find<T>(IEnumerable<T> items, Func<T, string> idOf, string id)
         {
-            T item = items.FirstOrDefault(match);
+            T item = items.FirstOrDefault(x => idOf(x) == id);
             if (item == null)
                 throw new HPSMException("No item has the id '" + id + "'.");
             return item;
@@ -181,8 +180,8 @@ namespace IXVEVO.SCCM.HPSMInterface
             Job stored = new Job()
             {
                 name = NewName(job.name, _Jobs.Select(x => x.name)),
-                groupName = Find(_Groups, x => x.id == job.groupId, job.groupId).name,
-                policyName = Find(_Policies, x => x.id == job.policyId, job.policyId).name,
+                groupName = Find(_Groups, x => x.id, job.groupId).name,
+                policyName = Find(_Policies, x => x.id, job.policyId).name,
                 status = "Scheduled",
                 lastRunDate = DateTime.MaxValue.ToString("yyyy-MM-ddTHH:mm:ss"),
                 nextRunDate = job.startTime,
@@ -199,7 +198,7 @@ namespace IXVEVO.SCCM.HPSMInterface
         {
             return Call(() =>
             {
-                List<Job> jobs = ids.Select(id => Find(_Jobs, x => x.id == id, id)).ToList();
+                List<Job> jobs = ids.Select(id => Find(_Jobs, x => x.id, id)).ToList();
                 return _Jobs.RemoveAll(x => jobs.Contains(x));
             });
         }
@@ -220,9 +219,9 @@ namespace IXVEVO.SCCM.HPSMInterface
         {
             return Call(() =>
             {
+                Find(_Groups, x => x.id, parentId);
                 Hpsm.Web.GroupMgmt.Group group = new Hpsm.Web.GroupMgmt.Group()
                 {
-                    parentId = Find(_Groups, x => x.id == parentId, parentId).id,
                     name = NewName(name, _Groups.Select(x => x.name)),
                     id = (++_LastId).ToString()
                 };
@@ -250,7 +249,7 @@ namespace IXVEVO.SCCM.HPSMInterface
 
         public Task SavePolicy(string id, bool isValid)
         {
-            return Call(() => Find(_Policies, x => x.id == id, id).isValid = isValid);
+            return Call(() => Find(_Policies, x => x.id, id).isValid = isValid);
         }
         #endregion
     }

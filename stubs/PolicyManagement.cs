@@ -32,7 +32,7 @@ namespace IXVEVO.SCCM.PolicyManagement
 
             public List<PolicyConfigurationGroupViewModel> Configurations { get; private set; }
             public Policy PolicyDetailModel { get; private set; }
-            public List<PolicyConfigurationGroupViewModel> PolicyConfigItemModel { get; private set; }
+            public List<PolicyConfigurationGroupViewModel> PolicyConfigItemModel { get { return Configurations; } }
 
             /// <summary>
             /// Loads the policy's detail and its configuration groups from the server.
@@ -44,7 +44,6 @@ namespace IXVEVO.SCCM.PolicyManagement
                 if (PolicyDetailModel == null)
                     throw new HPSMException("The policy '" + Name + "' no longer exists.");
                 Configurations = new List<PolicyConfigurationGroupViewModel>() { new PolicyConfigurationGroupViewModel() { GroupName = "Summary", IsValid = PolicyDetailModel.isValid } };
-                PolicyConfigItemModel = Configurations;
             }
         }
 
