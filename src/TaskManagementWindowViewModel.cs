@@ -27,10 +27,10 @@ namespace IXVEVO.SCCM.TaskManagement
             {
                 // The field is written through the dispatcher captured at construction, so this
                 // setter can be called from a background thread.
-                _Dispatcher.Invoke(new Func<bool>(() =>
+                _Dispatcher.Invoke(() =>
                 {
                     return _IsAyncOperationRunning = value;
-                }));
+                });
 
                 OnPropertyChanged("IsAyncOperationRunning");
             }

@@ -139,7 +139,7 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
             {
                 // The field is written on the UI thread, because the async helpers set this flag
                 // from worker threads as well as the UI thread.
-                _Dispatcher.Invoke((Func<bool>)(() => _IsAyncOperationRunning = value));
+                _Dispatcher.Invoke(() => _IsAyncOperationRunning = value);
                 OnPropertyChanged("IsAyncOperationRunning");
             }
         }
@@ -384,12 +384,12 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
             return Task<bool>.Factory.StartNew(() =>
             {
                 // clear the value and refresh.
-                _Dispatcher.Invoke((Action)(() =>
+                _Dispatcher.Invoke(() =>
                 {
                     // The list is cleared before the fetch, so if the fetch fails the list stays
                     // empty.
                     TaskList.Clear();
-                }));
+                });
 
                 try
                 {
@@ -400,7 +400,7 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
                     {
                         // Each insert goes to index 0, so the server order comes out reversed,
                         // with the last job returned at the top.
-                        _Dispatcher.Invoke((Action)(() => { TaskList.Insert(0, new TaskVM(item)); }));
+                        _Dispatcher.Invoke(() => { TaskList.Insert(0, new TaskVM(item)); });
                     }
                     // These are raised from the worker thread.
                     OnPropertyChanged(MemberInfoGetting.GetMemberName(() => IsAllSelected));

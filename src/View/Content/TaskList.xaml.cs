@@ -29,8 +29,6 @@ namespace IXVEVO.SCCM.TaskManagement.View.Content
         private void OnTaskList_Loaded(object sender, RoutedEventArgs e)
         {
             Logger.WriteCurrentFuntionName();
-
-            TaskListVM vm = this.DataContext as TaskListVM;
         }
 
         private async void OnNewTaskClicked(object sender, RoutedEventArgs e)
@@ -130,7 +128,7 @@ namespace IXVEVO.SCCM.TaskManagement.View.Content
             // The timestamp is updated before the view model check and before the await, so any
             // click within five seconds of the last accepted one is dropped, even if that one
             // found no view model or failed.
-            if (((TimeSpan)(current - LastRunDateTime)).TotalSeconds < 5 )
+            if ((current - LastRunDateTime).TotalSeconds < 5 )
                 return;
             else
                 LastRunDateTime = current;
