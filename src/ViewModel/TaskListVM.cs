@@ -89,9 +89,9 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
                         return "";
                     }
 
-                    // A year of 9999 marks "no date", so it shows blank instead of a far-future
-                    // time.
-                    if (e.Year == 9999)
+                    // The year of DateTime.MaxValue marks "no date", so it shows blank instead of a
+                    // far-future time.
+                    if (e.Year == DateTime.MaxValue.Year)
                         return "";
                     return e.ToString(); }
             }
@@ -107,9 +107,9 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
                     {
                         return "";
                     }
-                    // Same rule as LastRunDate: a year of 9999 or an unparseable value shows
+                    // Same rule as LastRunDate: the last year or an unparseable value shows
                     // blank.
-                    if (e.Year == 9999)
+                    if (e.Year == DateTime.MaxValue.Year)
                         return "";
                     return e.ToString(); }
             }
