@@ -144,7 +144,7 @@ namespace IXVEVO.SCCM.TaskManagement
                 return;
 
             // The Policy branch uses this PolicyListVM.
-            PolicyListViewModel vm = vmOrigin.PolicyListVM;
+            PolicyListViewModel policyListVM = vmOrigin.PolicyListVM;
 
             Button btn = sender as Button;
             string type = btn.Tag as string;
@@ -186,7 +186,7 @@ namespace IXVEVO.SCCM.TaskManagement
                     nw.Owner = Window.GetWindow(this);
                     // Existing policy names are passed to the new-policy window together with its
                     // DataContext before it is shown.
-                    IEnumerable<string> names = vm.PolicyList.Select(x => x.Name);
+                    IEnumerable<string> names = policyListVM.PolicyList.Select(x => x.Name);
                     NewPolicyWindowViewModel npVM = new NewPolicyWindowViewModel();
                     nw.DataContext = npVM;
                     nw.SetPolicyName(names);
@@ -201,7 +201,7 @@ namespace IXVEVO.SCCM.TaskManagement
 
                     string newPolicyName = nw.GetPolicyName();
                     // New policies are always created with the "LimitedPolicy" argument.
-                    IXVEVO.Hpsm.Web.PolicyMgmt.Policy newPolicy = await vm.CreatePolicy(newPolicyName, "LimitedPolicy");
+                    IXVEVO.Hpsm.Web.PolicyMgmt.Policy newPolicy = await policyListVM.CreatePolicy(newPolicyName, "LimitedPolicy");
 
                     IXVEVO.SCCM.PolicyManagement.PolicyListViewModel.PolicyViewModel newPolicyVM = new PolicyManagement.PolicyListViewModel.PolicyViewModel(newPolicy, true);
 
@@ -222,12 +222,12 @@ namespace IXVEVO.SCCM.TaskManagement
                         PolicyManagement.PolicyConfig.PolicyConfigurationGroupViewModel summary = newPolicyVM.Configurations.Where(x => x.GroupName == "Summary").First();
 
                         vmOrigin.IsAyncOperationRunning = true;
-                        await vm.SavePolicy(PolicyWindowVM.PolicyVM.PolicyDetailModel, PolicyWindowVM.PolicyVM.PolicyConfigItemModel, PolicyWindowVM.PolicyVM.PolicyModel.id, summary.IsValid);
+                        await policyListVM.SavePolicy(PolicyWindowVM.PolicyVM.PolicyDetailModel, PolicyWindowVM.PolicyVM.PolicyConfigItemModel, PolicyWindowVM.PolicyVM.PolicyModel.id, summary.IsValid);
                         vmOrigin.IsAyncOperationRunning = false;
 
                         // After saving, the list is searched by the saved policy ID and that entry
                         // is selected in the combo box; First throws if it is absent.
-                        var items = vm.PolicyList.Where(x => x.ID == PolicyWindowVM.PolicyVM.PolicyModel.id);
+                        var items = policyListVM.PolicyList.Where(x => x.ID == PolicyWindowVM.PolicyVM.PolicyModel.id);
                         ui_Policy.SelectedItem = items.First();
                     }
                 }

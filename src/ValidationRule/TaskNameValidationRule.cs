@@ -31,25 +31,25 @@ namespace IXVEVO.SCCM.TaskManagement.ValidationRule
             // one.
             if (!(value is string))
                 return new ValidationResult(false, "Invalid Character!!");
-            string x = value as string;
-            if (string.IsNullOrWhiteSpace(x))
+            string taskName = value as string;
+            if (string.IsNullOrWhiteSpace(taskName))
                 return new ValidationResult(false, "Please input task name.");
             // Both the input and the stored names are trimmed before comparing, so names that
             // differ only by case or surrounding spaces count as duplicates.
-            string y = x.TrimStart().TrimEnd();
+            string trimmedTaskName = taskName.TrimStart().TrimEnd();
             List<string> trimmedNameList = new List<string>();
             foreach (string name in TaskNameList)
                 trimmedNameList.Add(name.TrimStart().TrimEnd());
-            if (trimmedNameList.Contains(y.ToLower()))
+            if (trimmedNameList.Contains(trimmedTaskName.ToLower()))
                 return new ValidationResult(false, HPSM.Resources.MUIManager.Instance.GetString("duplicatedtaskname"));
 
-            if (Regex.IsMatch(y, Asset.Validator.InputLimitation.NotAllowedCharactersRegx))
+            if (Regex.IsMatch(trimmedTaskName, Asset.Validator.InputLimitation.NotAllowedCharactersRegx))
             {
                 return new ValidationResult(false, HPSM.Resources.MUIManager.Instance.GetString("invalidtaskname"));
             }
 
             //v1.0 create assessment task, found that name with '\' can be created, but not correctly created.
-            if (y.Contains("\\"))
+            if (trimmedTaskName.Contains("\\"))
             {
                 return new ValidationResult(false, HPSM.Resources.MUIManager.Instance.GetString("invalidtaskname"));
             }

@@ -80,10 +80,10 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
                 get {
                     // An unparseable date shows as an empty string rather than throwing out of a
                     // binding getter.
-                    DateTime e=new DateTime();
+                    DateTime date = new DateTime();
                     try
                     {
-                        e=Convert.ToDateTime(_Model.lastRunDate);
+                        date = Convert.ToDateTime(_Model.lastRunDate);
                     }
                     catch {
                         return "";
@@ -91,17 +91,17 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
 
                     // The year of DateTime.MaxValue marks "no date", so it shows blank instead of a
                     // far-future time.
-                    if (e.Year == DateTime.MaxValue.Year)
+                    if (date.Year == DateTime.MaxValue.Year)
                         return "";
-                    return e.ToString(); }
+                    return date.ToString(); }
             }
             public string NextRunDate
             {
                 get {
-                    DateTime e = new DateTime();
+                    DateTime date = new DateTime();
                     try
                     {
-                        e=Convert.ToDateTime(_Model.nextRunDate);
+                        date = Convert.ToDateTime(_Model.nextRunDate);
                     }
                     catch
                     {
@@ -109,9 +109,9 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
                     }
                     // Same rule as LastRunDate: the last year or an unparseable value shows
                     // blank.
-                    if (e.Year == DateTime.MaxValue.Year)
+                    if (date.Year == DateTime.MaxValue.Year)
                         return "";
-                    return e.ToString(); }
+                    return date.ToString(); }
             }
             public string RepeatCycle
             { get { return _Model.repeatCycle; } }
@@ -301,12 +301,12 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
         public async Task<bool> CreateNewTask(TaskManagementWindowViewModel vm)
         {
             IsAyncOperationRunning = true;
-            bool y =await CreateNewTaskAsync(vm);
+            bool return_value = await CreateNewTaskAsync(vm);
             OnPropertyChanged(MemberInfoGetting.GetMemberName(() => IsAllSelected));
             OnPropertyChanged(MemberInfoGetting.GetMemberName(() => IsRemoveButtonEnalbed));
             OnPropertyChanged(MemberInfoGetting.GetMemberName(() => SelectedItemsCount));
             IsAyncOperationRunning = false;
-            return y;
+            return return_value;
         }
 
         private Task<bool> CreateNewTaskAsync(TaskManagementWindowViewModel vm)
@@ -426,9 +426,9 @@ namespace IXVEVO.SCCM.TaskManagement.ViewModel
         public async Task<bool> DeleteTask()
         {
             IsAyncOperationRunning = true;
-            bool y = await DeleteTaskAsync();
+            bool return_value = await DeleteTaskAsync();
             IsAyncOperationRunning = false;
-            return y;
+            return return_value;
         }
 
         private Task<bool> DeleteTaskAsync()
